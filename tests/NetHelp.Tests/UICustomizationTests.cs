@@ -89,6 +89,19 @@ namespace NetHelp.Tests
         }
 
         [Fact]
+        public void WithoutConfigNothingIsCustomized()
+        {
+            var customization = new UICustomization(ILoggerFactory.GetLogger());
+            customization.ProcessUICustomization();
+
+            Assert.False(customization.IsUsingDynamicCustomizations());
+            Assert.False(customization.ExistsCutomHelpDeskNumbers());
+            Assert.Equal(string.Empty, customization.LoadResourceString("DefaultMessageBoxTitle"));
+            customization.LoadHelpDeskNumbers(out IDictionary<string, IList<HelpDeskNumber>> numbers);
+            Assert.Empty(numbers);
+        }
+
+        [Fact]
         public void RemembersTheChosenCountry()
         {
             const string subKey = "NetHelpTests";

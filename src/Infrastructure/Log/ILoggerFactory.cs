@@ -68,7 +68,9 @@ namespace ELVIRIA.Windows.Client.Infrastructure.Log
         {
             if (s_writer == null)
             {
-                s_writer = new StreamWriter(Paths.DataPath + LogFileName, true);
+                // Shared, so that a second copy of the program and the tracer can use the file too.
+                var stream = new FileStream(Paths.DataPath + LogFileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
+                s_writer = new StreamWriter(stream);
                 s_writer.AutoFlush = true;
             }
         }
@@ -79,6 +81,8 @@ namespace ELVIRIA.Windows.Client.Infrastructure.Log
             lock (s_lock)
             {
                 OpenWriter();
+                // Each entry goes to the current end, whoever else wrote or emptied the file.
+                s_writer.BaseStream.Seek(0, SeekOrigin.End);
                 s_writer.WriteLine(logEntry);
             }
         }

@@ -17,20 +17,7 @@ namespace ELVIRIA.Windows.Client.Infrastructure.Utilities
         public static UIElement FindUIControl(DependencyObject root, string name)
         {
             FrameworkElement element = root as FrameworkElement;
-            if (element != null && element.Name == name)
-            {
-                return element;
-            }
-            foreach (object child in LogicalTreeHelper.GetChildren(root))
-            {
-                DependencyObject childObject = child as DependencyObject;
-                UIElement found = childObject != null ? FindUIControl(childObject, name) : null;
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
+            return element == null ? null : element.FindName(name) as UIElement;
         }
 
         /// <summary>
