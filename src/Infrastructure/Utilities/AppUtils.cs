@@ -55,7 +55,7 @@ namespace ELVIRIA.Windows.Client.Infrastructure.Utilities
         public static bool CanDisplayDevelopmentMessage(Assembly assembly)
         {
             DebuggableAttribute debuggable = assembly.GetCustomAttribute<DebuggableAttribute>();
-            return debuggable != null && debuggable.IsJITTrackingEnabled;
+            return debuggable != null && debuggable.IsJITOptimizerDisabled;
         }
 
         /// <summary>
