@@ -35,7 +35,6 @@ namespace ELVIRIA.Windows.Client.Infrastructure.Log
             {
                 if (s_writer != null)
                 {
-                    s_writer.Flush();
                     s_writer.Dispose();
                     s_writer = null;
                 }

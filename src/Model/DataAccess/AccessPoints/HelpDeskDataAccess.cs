@@ -18,10 +18,7 @@ namespace ELVIRIA.Windows.Client.Model.DataAccess.AccessPoints
 
         private readonly ILogger m_logger;
         private readonly Dispatcher m_dispatcher;
-        private readonly object m_lock = new object();
-        private readonly List<Action<bool>> m_waiting = new List<Action<bool>>();
         private IDictionary<string, IList<HelpDeskNumber>> m_numbers;
-        private bool? m_loaded;
 
         internal HelpDeskDataAccess(ILogger logger, Dispatcher dispatcher)
         {
@@ -30,60 +27,33 @@ namespace ELVIRIA.Windows.Client.Model.DataAccess.AccessPoints
         }
 
         /// <summary>
-        /// Callbacks registered before the load get its result when notifyRegistered is true.
+        /// The load is finished when this returns, whatever waitForCompletion says.
         /// </summary>
-        public bool InitializeSynchronously(bool notifyRegistered)
+        public bool InitializeSynchronously(bool waitForCompletion)
         {
-            bool loaded = Load();
-            List<Action<bool>> waiting;
-            lock (m_lock)
-            {
-                m_loaded = loaded;
-                waiting = new List<Action<bool>>(m_waiting);
-                m_waiting.Clear();
-            }
-            if (notifyRegistered)
-            {
-                waiting.ForEach(callback => Post(callback, loaded));
-            }
-            return loaded;
+            m_numbers = Load();
+            return m_numbers != null;
         }
 
         /// <summary>
-        /// Posts the result at once after the load, or when the load finishes.
+        /// Posts the result of the load; false before it.
         /// </summary>
         public void RegisterForInitializationComplete(Action<bool> callback)
         {
-            lock (m_lock)
-            {
-                if (m_loaded == null)
-                {
-                    m_waiting.Add(callback);
-                    return;
-                }
-            }
-            Post(callback, m_loaded.Value);
+            m_dispatcher.BeginInvoke(DispatcherPriority.Normal, callback, m_numbers != null);
         }
 
         public bool GetAllPhoneNumbers(ref IDictionary<string, IList<HelpDeskNumber>> countryToNumbersMap)
         {
-            lock (m_lock)
+            if (m_numbers == null)
             {
-                if (m_loaded != true)
-                {
-                    return false;
-                }
-                countryToNumbersMap = m_numbers;
-                return true;
+                return false;
             }
+            countryToNumbersMap = m_numbers;
+            return true;
         }
 
-        private void Post(Action<bool> callback, bool result)
-        {
-            m_dispatcher.BeginInvoke(DispatcherPriority.Normal, callback, result);
-        }
-
-        private bool Load()
+        private IDictionary<string, IList<HelpDeskNumber>> Load()
         {
             string path = Paths.ApplicationPath + DataFileName;
             try
@@ -95,16 +65,12 @@ namespace ELVIRIA.Windows.Client.Model.DataAccess.AccessPoints
                         PhoneNumber = (string)helpdesk.Attribute("phonenumber") ?? string.Empty,
                         Description = (string)helpdesk.Attribute("description") ?? string.Empty
                     }).ToList().AsReadOnly());
-                lock (m_lock)
-                {
-                    m_numbers = new ReadOnlyDictionary<string, IList<HelpDeskNumber>>(numbers);
-                }
-                return true;
+                return new ReadOnlyDictionary<string, IList<HelpDeskNumber>>(numbers);
             }
             catch (Exception e) when (e is System.IO.IOException || e is System.Xml.XmlException || e is UnauthorizedAccessException || e is ArgumentException)
             {
                 m_logger.LogError("Cannot read the help desk numbers from '" + path + "': " + e.Message);
-                return false;
+                return null;
             }
         }
     }

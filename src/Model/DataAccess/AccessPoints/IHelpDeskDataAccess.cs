@@ -11,7 +11,7 @@ namespace ELVIRIA.Windows.Client.Model.DataAccess.AccessPoints
         /// <summary>
         /// Loads the numbers on the calling thread; true when they loaded.
         /// </summary>
-        bool InitializeSynchronously(bool notifyRegistered);
+        bool InitializeSynchronously(bool waitForCompletion);
 
         /// <summary>
         /// The callback gets the result of the load on the dispatcher's thread.
