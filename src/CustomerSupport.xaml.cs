@@ -105,6 +105,7 @@ namespace ELVIRIA.Windows.Client.UI
                 // Cleared first so that the early returns below leave it empty. The caller's
                 // account and user ids are left as passed in.
                 zipFileName = string.Empty;
+                RemoveAllPreviousZipFiles();
 
                 // Grab netstat and ipconfig results
                 GenerateNetInfoLog("netstat.exe", "-r");
@@ -175,7 +176,7 @@ namespace ELVIRIA.Windows.Client.UI
                     // Pieces 2 and 3 hold the "unknown" placeholders passed to NetTrace. The stamp
                     // adds two more pieces ("yyyyMMdd", "HHmmss.zip"), so a matching name gives
                     // more than four.
-                    splitzipfilename = file.Split('_');
+                    splitzipfilename = Path.GetFileName(file).Split('_');
                     if (splitzipfilename.Length > 4)
                     {
                         // An empty piece keeps the caller's existing value.
