@@ -193,6 +193,7 @@ namespace ELVIRIA.Windows.Client.UI
                         NetHelpMutex.Release();
                     }
 
+                    NetHelpMutex.Dispose();
                     NetHelpMutex = null;
                 }
                 return;
@@ -215,14 +216,14 @@ namespace ELVIRIA.Windows.Client.UI
                 uicustomersupport.LoadHelpDeskNumbers(out m_countryToNumbersMap);
                 FillUIControls();
                 strSelectedCountry = GetPreviousSelectedCountry();
-                // A null result is taken to mean no saved country.
-                if (strSelectedCountry != null)
+                // A null result, or a country not in the list, is taken to mean no saved country.
+                if (strSelectedCountry != null && m_countryToNumbersMap.ContainsKey(strSelectedCountry))
                 {
                     CountryList.SelectedItem = strSelectedCountry;
                 }
                 else
                 {
-                    // When nothing is saved, the first custom country is selected.
+                    // When no listed country is saved, the first custom country is selected.
                     CountryList.SelectedIndex = 0;
                 }
             }
@@ -266,13 +267,14 @@ namespace ELVIRIA.Windows.Client.UI
 
             FillUIControls();
             strSelectedCountry = GetPreviousSelectedCountry();
-            if (strSelectedCountry != null)
+            if (strSelectedCountry != null && m_countryToNumbersMap.ContainsKey(strSelectedCountry))
             {
                 CountryList.SelectedItem = strSelectedCountry;
             }
             else
             {
-                // When nothing is saved, this country is chosen by default for built-in numbers.
+                // When no listed country is saved, this country is chosen by default for built-in
+                // numbers.
                 CountryList.SelectedItem = "United States";
             }
         }
@@ -387,9 +389,11 @@ namespace ELVIRIA.Windows.Client.UI
                 // /gatherlogs has NetTrace gather logs. The tracing button starts it with no
                 // arguments.
                 startInfo.Arguments = @"/gatherlogs";
-                Process proc = new Process();
-                proc.StartInfo = startInfo;
-                proc.Start();
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo = startInfo;
+                    proc.Start();
+                }
             }
             catch (System.ComponentModel.Win32Exception e)
             {

@@ -120,20 +120,21 @@ namespace ELVIRIA.Windows.Client.UI
                 StringBuilder gatherLogsArguments = new StringBuilder();
                 gatherLogsArguments.AppendFormat("pd_w_unknown_unknown_{0}", sDateTimeStamp);
 
-                Process process = null;
-                process = Process.Start(gatherLogsProcessName.ToString(), gatherLogsArguments.ToString());
-                if (process == null)
+                using (Process process = Process.Start(gatherLogsProcessName.ToString(), gatherLogsArguments.ToString()))
                 {
-                    m_logger.LogInfo("Failed to gather logs as there seems to be a trouble launching NetTrace process.");
-                    return;
-                }
+                    if (process == null)
+                    {
+                        m_logger.LogInfo("Failed to gather logs as there seems to be a trouble launching NetTrace process.");
+                        return;
+                    }
 
-                // 3 min 30 s is 210000 ms, which fits in an int. On timeout NetTrace is left
-                // running and no archive name is returned.
-                if (!process.WaitForExit((int)MaxLogsGatherWaitTime.TotalMilliseconds))
-                {
-                    m_logger.LogError("Failed to gather logs as NetTrace didn't finished gathering logs in the alloted time.");
-                    return;
+                    // 3 min 30 s is 210000 ms, which fits in an int. On timeout NetTrace is left
+                    // running and no archive name is returned.
+                    if (!process.WaitForExit((int)MaxLogsGatherWaitTime.TotalMilliseconds))
+                    {
+                        m_logger.LogError("Failed to gather logs as NetTrace didn't finished gathering logs in the alloted time.");
+                        return;
+                    }
                 }
 
                 // This is the name NetTrace is expected to write. GetActiveUserInfo replaces it

@@ -77,7 +77,7 @@ namespace ELVIRIA.Windows.Client.UI
 
                     //map all resources based on name attribute
                     Resources = doc.Descendants("user_interface").Elements("module")
-                    .Where(module => (module.Attribute("name").Value.ToLower() != "NetClientDll".ToLower() || module.Attribute("name").Value.ToLower() != "NetDir".ToLower()))
+                    .Where(module => (module.Attribute("name").Value.ToLower() != "NetClientDll".ToLower() && module.Attribute("name").Value.ToLower() != "NetDir".ToLower()))
                     .SelectMany(module => module.Elements("resource"), (module, resource) => new UIResource
                     {
                         ModuleName = module.Attribute("name").Value,
@@ -227,7 +227,7 @@ namespace ELVIRIA.Windows.Client.UI
             {
                 // Only exceptions from scheduling land here; errors inside the queued action are
                 // not caught by this block.
-                m_logger.LogError("ApplyUICustomization Exception: " + e.InnerException.Message);
+                m_logger.LogError("ApplyUICustomization Exception: " + e.Message);
             }
         }
 
@@ -455,9 +455,7 @@ namespace ELVIRIA.Windows.Client.UI
             }
             catch (Exception e)
             {
-                // InnerException is often null for exceptions thrown directly here, so logging can
-                // itself throw.
-                m_logger.LogError("SetControlProperty Exception: " + e.InnerException.Message);
+                m_logger.LogError("SetControlProperty Exception: " + e.Message);
             }
 
         }
@@ -468,7 +466,10 @@ namespace ELVIRIA.Windows.Client.UI
             Window window = Window.GetWindow(dp);
 
             //SetDefaultTitle
-            window.Title = ELVIRIA.Windows.Client.UI.Properties.Resources.DefaultMessageBoxTitle;
+            if (window != null)
+            {
+                window.Title = ELVIRIA.Windows.Client.UI.Properties.Resources.DefaultMessageBoxTitle;
+            }
             //Check if we are using customized UI
             if (IsUsingDynamicCustomizations() && ResourceMap != null &&
                 ResourceMap.Count > 0 && ResourceMap.TryGetValue(dp.GetType().Name, out List<UIResource> custResList))
@@ -528,7 +529,7 @@ namespace ELVIRIA.Windows.Client.UI
             }
             catch (Exception e)
             {
-                m_logger.LogError("DisableControl Exception:" + e.InnerException.Message);
+                m_logger.LogError("DisableControl Exception:" + e.Message);
 
             }
             return bControlEnabled;
@@ -567,7 +568,7 @@ namespace ELVIRIA.Windows.Client.UI
             }
             catch (Exception e)
             {
-                m_logger.LogError("ShowHideControl Exception:" + e.InnerException.Message);
+                m_logger.LogError("ShowHideControl Exception:" + e.Message);
             }
             return bControlVisible;
 
@@ -607,8 +608,11 @@ namespace ELVIRIA.Windows.Client.UI
                 try
                 {
 
-                    StreamReader reader = File.OpenText(GetXmlFilePath());
-                    XDocument doc = XDocument.Load(reader);
+                    XDocument doc;
+                    using (StreamReader reader = File.OpenText(GetXmlFilePath()))
+                    {
+                        doc = XDocument.Load(reader);
+                    }
 
                     //map all resources based on name value
                     GrpedHelpDeskNumbers = doc.Descendants("user_interface").Elements("module").Elements("customized_helpdesk_numbers").Elements("country")

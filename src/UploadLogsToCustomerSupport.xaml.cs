@@ -91,6 +91,7 @@ namespace ELVIRIA.Windows.Client.UI
                         {
                             UploadLogsMutex.Release();
                         }
+                        UploadLogsMutex.Dispose();
                         UploadLogsMutex = null;
                     }
                     // A second instance returns before DataContext is set and before logs are
@@ -311,7 +312,7 @@ namespace ELVIRIA.Windows.Client.UI
                     //
                     // Add zip file
                     //
-                    string headerTemplate = String.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\n Content-Type: application/octet-stream\r\n\r\n", "zipfile", Path.GetFileName(m_zipFileName));
+                    string headerTemplate = String.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "zipfile", Path.GetFileName(m_zipFileName));
 
                     byte[] fileDlims = Encoding.UTF8.GetBytes(headerTemplate);
                     memoryStream.Write(fileDlims, 0, fileDlims.Length);
@@ -368,7 +369,7 @@ namespace ELVIRIA.Windows.Client.UI
                             // code; the length check makes sure those 8 characters exist before
                             // Substring, e.g. a match at index 10 needs a length of at least 33
                             // (10 + 13 + 8 + 2 more). Convert.ToInt32 throws on non-numeric text,
-                            // which falls into the general catch and shows no message box.
+                            // which falls into the general catch and shows the failure message.
                             if (retVal >= 0 && responseData.Length > retVal + 22)
                             {
                                 // Skips the 13 characters of "$$RETURNCODE=" and reads the next 8;
@@ -417,6 +418,7 @@ namespace ELVIRIA.Windows.Client.UI
             catch (Exception e)
             {
                 m_logger.LogError("Encountered an exception while uploading support logs to the server.\r\n" + e.ToString());
+                MessageBox.Show(this, Properties.Resources.UploadFailed, Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -521,6 +523,10 @@ namespace ELVIRIA.Windows.Client.UI
 
             string strErrorMsg = Properties.Resources.UploadFailed;
             string strPath = regKey != null ? (string)regKey.GetValue("Path") : null;
+            if (regKey != null)
+            {
+                regKey.Close();
+            }
             // Outlook is started only when the App Paths entry gives a directory. A missing key or
             // an empty Path value leaves bIsFileExist false and gives the mail error text.
             if (regKey != null && !string.IsNullOrEmpty(strPath))
@@ -576,6 +582,7 @@ namespace ELVIRIA.Windows.Client.UI
             {
                 strErrorMsg = strErrorMsg + "\n" + Properties.Resources.NoOutlookNoMapiNoMailToUrl;
             }
+            proc.Dispose();
 
             if (!bSucceed)
             {

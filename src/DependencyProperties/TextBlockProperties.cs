@@ -95,6 +95,8 @@ namespace ELVIRIA.Windows.Client.UI.DependencyProperties
             if (textBlock != null)
             {
                 UnregisterTextBlock(textBlock);
+                // Loaded stays, so the TextBlock registers again when it is loaded once more.
+                textBlock.Loaded += HandleTextBlockLoaded;
             }
         }
 
@@ -104,6 +106,9 @@ namespace ELVIRIA.Windows.Client.UI.DependencyProperties
 
             if (textBlock != null)
             {
+                // Removing first keeps each handler registered once.
+                UnregisterTextBlock(textBlock);
+                RegisterTextBlock(textBlock);
                 ModifyTextBlockTooltip(textBlock);
             }
         }

@@ -55,7 +55,7 @@ namespace NetHelp.Tests
                   <country name=""Atlantis"" />
                   <country name=""Avalon""><helpdesk phonenumber=""555-0202"" /></country>
                 </customized_helpdesk_numbers>
-              </module></user_interface></config>");
+              </module><module name=""NetClientDll""><resource name=""m_gatherLogsButton"" show=""N"" /></module></user_interface></config>");
 
             Assert.True(customization.ExistsCutomHelpDeskNumbers());
             Assert.True(customization.LoadHelpDeskNumbers(out IDictionary<string, IList<HelpDeskNumber>> numbers));
@@ -70,6 +70,12 @@ namespace NetHelp.Tests
             Assert.Equal("Other", customization.GetTileName(new CustomerSupport(), "Other"));
             Assert.Equal("Acme", customization.LoadResourceString("Title"));
             Assert.Equal("Net Health", customization.LoadResourceString("DefaultMessageBoxTitle"));
+
+            // Modules of other components are left out, and a failing lookup gives the default.
+            Assert.True(customization.GetControlVisible("NetClientDll", "m_gatherLogsButton"));
+            Assert.True(customization.ShowHideControl(null, "m_gatherLogsButton"));
+            Assert.True(customization.DisableControl(null, "m_detailedTracingButton"));
+            customization.ApplyUICustomization(null);
         }
 
         [Fact]
