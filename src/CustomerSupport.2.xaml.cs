@@ -539,6 +539,7 @@ namespace ELVIRIA.Windows.Client.UI
                     NetHelpMutex.Release();
                 }
 
+                NetHelpMutex.Dispose();
                 NetHelpMutex = null;
             }
 
