@@ -281,16 +281,16 @@ namespace ELVIRIA.Windows.Client.UI
 
         private void FillUIControls()
         {
-            List<string> countryues = m_countryToNumbersMap.Keys.ToList();
+            List<string> countries = m_countryToNumbersMap.Keys.ToList();
             if (CountryList.Visibility != Visibility.Collapsed)
             {
                 if (!uicustomersupport.ExistsCutomHelpDeskNumbers())
                 {
                     // Built-in numbers are shown sorted. Custom numbers keep the order of the
                     // map's keys.
-                    countryues.Sort();
+                    countries.Sort();
                 }
-                CountryList.ItemsSource = countryues;
+                CountryList.ItemsSource = countries;
                 UIUtils.SetTextualComboBoxMinWidth(CountryList);
                 // The handler is attached only when the list is visible, so a collapsed list never
                 // writes the registry or fills the table.

@@ -86,21 +86,21 @@ namespace ELVIRIA.Windows.Client.UI
 
                     if (dataAccessAgent.InitializeSynchronously(true) == true)
                     {
-                        bool outFlag = true;
+                        bool bFirstInstance = true;
 
-                        CustomerSupport window = new CustomerSupport(m_logger,dataAccessAgent,out outFlag);
+                        CustomerSupport window = new CustomerSupport(m_logger,dataAccessAgent,out bFirstInstance);
 
                         // When the constructor reports false, this process never shows the support
                         // window. It opens the upload window only for an -upload launch, and
                         // otherwise exits.
-                        if (outFlag == false)
+                        if (bFirstInstance == false)
                         {
                             if (Globals.UploadLogLaunchedFromCommandLine == true && Globals.SentMessageToUploadLogsWindow == false)
                             {
                                 m_logger.LogInfo("No instance of NetHelp is found and now look for Upload logs window instance.");
-                                bool isProcessed1 = true;
-                                UploadLogsToCustomerSupport logsWindow = new UploadLogsToCustomerSupport(m_logger, out isProcessed1);
-                                if (isProcessed1 == false)
+                                bool bFirstUploadLogsInstance = true;
+                                UploadLogsToCustomerSupport logsWindow = new UploadLogsToCustomerSupport(m_logger, out bFirstUploadLogsInstance);
+                                if (bFirstUploadLogsInstance == false)
                                 {
                                     Environment.ExitCode = 0;
                                     m_logger.LogInfo("Detected another instance of UploadLogs window is running, exiting now.");

@@ -58,21 +58,21 @@ namespace ELVIRIA.Windows.Client.UI
 
         public void ProcessUICustomization()
         {
-            StringBuilder Path = new StringBuilder();
-            StringBuilder sPath = new StringBuilder();
+            StringBuilder xmlPath = new StringBuilder();
+            StringBuilder xsdPath = new StringBuilder();
             // The path is built by plain concatenation, so ApplicationPath is expected to end with
             // a separator.
-            Path.AppendFormat("{0}dyn_cust\\config.xml", Paths.ApplicationPath);
-            sPath.AppendFormat("{0}config.xsd", Paths.ApplicationPath);
+            xmlPath.AppendFormat("{0}dyn_cust\\config.xml", Paths.ApplicationPath);
+            xsdPath.AppendFormat("{0}config.xsd", Paths.ApplicationPath);
 
             //If Customization file not exists No Customization do anything
-            if (IsUsingDynamicCustomizations() && !m_customizationLoaded && m_validator.Validate(Path.ToString(), sPath.ToString()))
+            if (IsUsingDynamicCustomizations() && !m_customizationLoaded && m_validator.Validate(xmlPath.ToString(), xsdPath.ToString()))
             {
                 try
                 {
                     // The reader is closed only on the success path; an exception during parsing
                     // leaves it open until collected.
-                    StreamReader reader = File.OpenText(Path.ToString());
+                    StreamReader reader = File.OpenText(xmlPath.ToString());
                     XDocument doc = XDocument.Load(reader);
 
                     //map all resources based on name attribute
@@ -379,9 +379,9 @@ namespace ELVIRIA.Windows.Client.UI
                     {//Menu Items bring up an unwanted hotkey with characters between 2 underscores
                      //we need to replace _without treating_ as key modifier for hotkeys
                      //so we need to replace it with two underscores
-                        int count_ = custRes.strValue.Count(c => c == '_');
+                        int underscoreCount = custRes.strValue.Count(c => c == '_');
                         System.Text.RegularExpressions.Regex underscore = new System.Text.RegularExpressions.Regex(@"_");
-                        string newMenuHeader = underscore.Replace(custRes.strValue, "__", count_);
+                        string newMenuHeader = underscore.Replace(custRes.strValue, "__", underscoreCount);
                         itemCtrl.Header = newMenuHeader;
                     }
                 }
@@ -428,26 +428,26 @@ namespace ELVIRIA.Windows.Client.UI
                 }
                 else if (custRes.ResourceName.Equals("Title"))
                 {
-                    Window windal = Window.GetWindow(parent);
-                    if (windal != null)
+                    Window window = Window.GetWindow(parent);
+                    if (window != null)
                     {
                         if (custRes.strValue.Length > 0)
                         {
                             if (custRes.ModuleName != "CustomerSupport")
                             {
-                                windal.Title = custRes.strValue;
+                                window.Title = custRes.strValue;
                             }
                             else
                             {
                                 // The CustomerSupport module gets a fixed prefix, so a value of
                                 // "Acme" gives "Customer Support - Acme".
-                                windal.Title = "Customer Support - " + custRes.strValue;
+                                window.Title = "Customer Support - " + custRes.strValue;
                             }
                         }
                         else
                         {
                             //Load Default Title
-                            windal.Title = ELVIRIA.Windows.Client.UI.Properties.Resources.DefaultMessageBoxTitle;
+                            window.Title = ELVIRIA.Windows.Client.UI.Properties.Resources.DefaultMessageBoxTitle;
                         }
                     }
                 }
@@ -604,7 +604,7 @@ namespace ELVIRIA.Windows.Client.UI
             // ProcessUICustomization.
             if (m_validator.Validate(GetXmlFilePath(), GetXsdFilePath()))
             {
-                Dictionary<string, List<customHelpDesk>> GrpedHelpDeskNumbers = new Dictionary<string, List<customHelpDesk>>();
+                Dictionary<string, List<customHelpDesk>> groupedHelpDeskNumbers = new Dictionary<string, List<customHelpDesk>>();
                 try
                 {
 
@@ -615,7 +615,7 @@ namespace ELVIRIA.Windows.Client.UI
                     }
 
                     //map all resources based on name value
-                    GrpedHelpDeskNumbers = doc.Descendants("user_interface").Elements("module").Elements("customized_helpdesk_numbers").Elements("country")
+                    groupedHelpDeskNumbers = doc.Descendants("user_interface").Elements("module").Elements("customized_helpdesk_numbers").Elements("country")
                         .SelectMany(country => country.Elements("helpdesk"), (country, helpdesk) => new customHelpDesk { Country = country.Attribute("name").Value, Description = helpdesk.Attributes("description").Any() ? helpdesk.Attribute("description").Value.Replace(@"\n", Environment.NewLine) : "", PhoneNumber = helpdesk.Attributes("phonenumber").Any() ? helpdesk.Attribute("phonenumber").Value : "" })
                         .ToList().GroupBy(customHelpDeskNumber => customHelpDeskNumber.Country).Select(g => g).ToDictionary(x => x.Key, x => x.ToList());
 
@@ -627,10 +627,10 @@ namespace ELVIRIA.Windows.Client.UI
                     m_logger.LogError("Exception reading the XML file " + e.Message);
                 }
 
-                foreach (var key in GrpedHelpDeskNumbers.Keys)
+                foreach (var key in groupedHelpDeskNumbers.Keys)
                 {
                     List<HelpDeskNumber> numbers = new List<HelpDeskNumber>();
-                    foreach (customHelpDesk obj in GrpedHelpDeskNumbers[key])
+                    foreach (customHelpDesk obj in groupedHelpDeskNumbers[key])
                     {
                         HelpDeskNumber hdObject = new HelpDeskNumber();
                         hdObject.PhoneNumber = obj.PhoneNumber;

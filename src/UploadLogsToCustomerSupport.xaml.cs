@@ -210,7 +210,7 @@ namespace ELVIRIA.Windows.Client.UI
         /// </summary>
         void UploadDiagnosticInfo_Click(object sender, RoutedEventArgs eventArgs)
         {
-            bool bSucceded = false;
+            bool bSucceeded = false;
             HttpWebRequest httpRequest = null;
             HttpWebResponse httpResponse = null;
 
@@ -314,18 +314,18 @@ namespace ELVIRIA.Windows.Client.UI
                     //
                     string headerTemplate = String.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "zipfile", Path.GetFileName(m_zipFileName));
 
-                    byte[] fileDlims = Encoding.UTF8.GetBytes(headerTemplate);
-                    memoryStream.Write(fileDlims, 0, fileDlims.Length);
+                    byte[] fileHeaderBytes = Encoding.UTF8.GetBytes(headerTemplate);
+                    memoryStream.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
 
                     // Write file data
                     FileInfo fileInfo = new FileInfo(m_zipFileName);
-                    long ufileSize = fileInfo.Length;
+                    long fileSize = fileInfo.Length;
                     using (FileStream fileStream = new FileStream(m_zipFileName, FileMode.Open, FileAccess.Read))
                     {
                         // The buffer has the size of the whole file, so the archive is held in
                         // memory twice, once here and once in the memory stream; a zero-length
                         // file gives an empty buffer and an empty file part.
-                        byte[] uploadBuffer = new byte[ufileSize];
+                        byte[] uploadBuffer = new byte[fileSize];
 
                         int bytesWritten;
                         while ((bytesWritten = fileStream.Read(uploadBuffer, 0, uploadBuffer.Length)) != 0)
@@ -374,15 +374,15 @@ namespace ELVIRIA.Windows.Client.UI
                             {
                                 // Skips the 13 characters of "$$RETURNCODE=" and reads the next 8;
                                 // only the value 0 counts as success, and every other outcome
-                                // leaves bSucceded false.
+                                // leaves bSucceeded false.
                                 retVal = Convert.ToInt32(responseData.Substring(retVal + 13, 8));
                                 if (retVal == 0)
                                 {
-                                    bSucceded = true;
+                                    bSucceeded = true;
                                 }
                             }
 
-                            if (bSucceded)
+                            if (bSucceeded)
                             {
                                 m_logger.LogInfo("Successfully uploaded the archive.");
                             }
@@ -401,17 +401,17 @@ namespace ELVIRIA.Windows.Client.UI
                         m_logger.LogInfo("Failed to upload the archive as the response received from http server is empty.");
                     }
 
-                    MessageBox.Show(this, (bSucceded ? Properties.Resources.UploadedSuccessfully : Properties.Resources.UploadFailed), Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, (bSucceded ? MessageBoxImage.Information : MessageBoxImage.Error));
+                    MessageBox.Show(this, (bSucceeded ? Properties.Resources.UploadedSuccessfully : Properties.Resources.UploadFailed), Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, (bSucceeded ? MessageBoxImage.Information : MessageBoxImage.Error));
                 }
             }
-            catch (WebException webExcecption)
+            catch (WebException webException)
             {
-                m_logger.LogError("Unable to reach the http server, seems like no internet connection exist or server is not online.\r\n" + webExcecption.Message);
+                m_logger.LogError("Unable to reach the http server, seems like no internet connection exist or server is not online.\r\n" + webException.Message);
                 MessageBox.Show(this, Properties.Resources.ConnectionError, Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Information);
             }
-            catch (SocketException socketExcecption)
+            catch (SocketException socketException)
             {
-                m_logger.LogError("Unable to reach the http server, seems like no internet connection exist  or server is not online.\r\n" + socketExcecption.Message);
+                m_logger.LogError("Unable to reach the http server, seems like no internet connection exist  or server is not online.\r\n" + socketException.Message);
                 MessageBox.Show(this, Properties.Resources.ConnectionError, Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
@@ -425,7 +425,7 @@ namespace ELVIRIA.Windows.Client.UI
                 //
                 // Re-enable upload button if something bad happened..
                 //
-                if (!bSucceded)
+                if (!bSucceeded)
                 {
                     m_btnUploadDiagnosticInfo.IsEnabled = true;
                 }
