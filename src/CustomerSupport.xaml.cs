@@ -340,9 +340,7 @@ namespace ELVIRIA.Windows.Client.UI
         {
             int nPhoneNumberCount = 0;
 
-            IList<HelpDeskNumber> hdl = new List<HelpDeskNumber>();
-
-            hdl = m_countryToNumbersMap[(string)CountryList.SelectedItem];
+            IList<HelpDeskNumber> hdl = m_countryToNumbersMap[(string)CountryList.SelectedItem];
             if (hdl != null && hdl.Count > 0)
             {
                 foreach (HelpDeskNumber hdn in hdl)

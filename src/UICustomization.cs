@@ -94,7 +94,7 @@ namespace ELVIRIA.Windows.Client.UI
 
                     // Any custom_apn element anywhere in the file with locked equal to "y" in any
                     // case sets the flag.
-                    bAPNLocked = doc.Descendants("custom_apn").Attributes("locked").Any(element => (element.Value.ToString()).ToLower() == "y");
+                    bAPNLocked = doc.Descendants("custom_apn").Attributes("locked").Any(element => element.Value.ToLower() == "y");
                     bHelpdeskExists = doc.Descendants("customized_helpdesk_numbers").Any();
 
                     // Only presence matters; an empty lpe_rules element still counts as existing.

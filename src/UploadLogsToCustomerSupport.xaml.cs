@@ -260,10 +260,10 @@ namespace ELVIRIA.Windows.Client.UI
                     //
                     // In case our temp log file is removed due to some reason, re-create them before uploading to the http server.
                     //
-                    if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName.ToString()))
+                    if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName))
                     {
                         m_GatherLogs.CreateSupportLogForUpload(ref m_zipFileName, ref m_accountId, ref m_userId);
-                        if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName.ToString()))
+                        if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName))
                         {
                             m_logger.LogError("Unable to gather support logs, Most likey NetTrace is already running and it won't allow multiple instances running at the same time.");
                             MessageBox.Show(this, Properties.Resources.GatherLogsFailed, Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -458,7 +458,7 @@ namespace ELVIRIA.Windows.Client.UI
             // "--boundary\r\n" and the following part starts right after it. That is why the
             // caller writes the opening delimiter only once.
             encodedStringBuilder.Append("Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n");
-            encodedStringBuilder.Append(boundary.ToString());
+            encodedStringBuilder.Append(boundary);
 
             // string.Format treats braces in the template as placeholders, so key and value go in
             // as arguments; a brace in the value itself is copied as plain text.
@@ -508,7 +508,7 @@ namespace ELVIRIA.Windows.Client.UI
                     m_GatherLogs.CreateSupportLogForUpload(ref m_zipFileName, ref m_accountId, ref m_userId);
                 }
 
-                if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName.ToString()))
+                if (!String.IsNullOrEmpty(m_zipFileName) && !File.Exists(m_zipFileName))
                 {
                     m_logger.LogError("Unable to gather support logs, Most likey NetTrace is already running");
                     MessageBox.Show(this, Properties.Resources.GatherLogsFailed, Properties.Resources.DefaultMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
